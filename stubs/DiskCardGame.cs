@@ -25,7 +25,7 @@ namespace DiskCardGame
     {
         public Ability ability;
         public string rulebookName;
-#pragma warning disable CS0169 // written by the rulebook's loaders through reflection
+#pragma warning disable CS0169 // the rulebook reads it; plug-ins set it through reflection
         private string rulebookDescription;
 #pragma warning restore CS0169
         public List<AbilityMetaCategory> metaCategories = new List<AbilityMetaCategory>();
