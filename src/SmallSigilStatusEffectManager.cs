@@ -17,7 +17,7 @@ namespace GALROVIA.SmallSigils
     /// 扩展方式：
     ///  1. 继承 SmallSigilStatusEffectBehaviour。
     ///  2. 在插件初始化阶段调用本类 Register<T>(...)。
-    ///  3. 在 SmallSigilRuleDefinitions.cs 中为该类型绑定触发规则。
+    ///  3. 在 SmallSigilRuleManager.RegisterRules() 中为该类型绑定触发规则。
     /// </summary>
     public static class SmallSigilStatusEffectManager
     {
