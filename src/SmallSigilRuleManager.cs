@@ -250,22 +250,20 @@ namespace GALROVIA.SmallSigils
                 yield break;
             }
 
-            PlayableCard target = card;
-
-            while (target != null && ProcessingCards.Contains(target))
+            while (card != null && ProcessingCards.Contains(card))
             {
                 yield return null;
             }
 
-            while (target != null && HasTriggeredEffect(target))
+            while (card != null && HasTriggeredEffect(card))
             {
-                SmallSigilStatusEffectBehaviour behaviour = target.GetComponent<SmallSigilStatusEffectBehaviour>();
+                SmallSigilStatusEffectBehaviour behaviour = card.GetComponent<SmallSigilStatusEffectBehaviour>();
                 if (behaviour == null)
                 {
                     break;
                 }
 
-                yield return behaviour.StartCoroutine(Process(target));
+                yield return behaviour.StartCoroutine(Process(card));
                 yield return null;
             }
         }
