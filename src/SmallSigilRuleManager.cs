@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using DiskCardGame;
 using UnityEngine;
-using GALROVIA.SmallSigils;
 
 namespace GALROVIA.SmallSigils
 {

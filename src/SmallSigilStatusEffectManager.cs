@@ -6,7 +6,6 @@ using BepInEx;
 using InscryptionAPI.Card;
 using InscryptionAPI.Helpers;
 using UnityEngine;
-using GALROVIA.SmallSigils;
 
 namespace GALROVIA.SmallSigils
 {

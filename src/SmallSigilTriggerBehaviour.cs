@@ -1,7 +1,5 @@
 using System.Collections;
 using DiskCardGame;
-using GALROVIA.SmallSigils;
-using GALROVIA.Combat;
 
 namespace GALROVIA.SmallSigils
 {
